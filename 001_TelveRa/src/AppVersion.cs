@@ -1,0 +1,7 @@
+namespace TelveRa
+{
+    public static class AppVersion
+    {
+        static public string CurVersion = "2.1.1";
+    }
+}
