@@ -10,6 +10,7 @@ namespace TelveRa
 
         public App()
         {
+            InitializeComponent();
 
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {

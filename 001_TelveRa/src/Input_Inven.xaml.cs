@@ -85,6 +85,7 @@ namespace TelveRa
 
             if (Common_Data.Check_Barcode(E_Barcode.Text))
             {
+                Common_Data.Selected_Barcode = E_Barcode.Text;
                 await Navigation.PushAsync(new Insert_Inven());
 
             }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Plugin.Permissions.Abstractions;
 
 
 namespace TelveRa

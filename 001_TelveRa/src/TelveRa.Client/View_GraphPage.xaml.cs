@@ -15,6 +15,12 @@ namespace TelveRa
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class View_GraphPage : ContentPage
     {
+        private Label L_Title, L_T1, L_T2, L_T3, L_P1, L_P2, L_P3, L_P4, L_P5, L_R1, L_R2, L_R3, L_R4;
+        private ActivityIndicator activityIndicator;
+        private ChartView MC_View;
+        private RadioButton R_B1, R_B2, R_B3;
+        private Button B_Reload;
+
         private void InitializeComponent()
         {
             L_Title = new Label();

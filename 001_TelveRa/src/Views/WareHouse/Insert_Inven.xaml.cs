@@ -1,10 +1,4 @@
-using TelveRa.Class;
-using TelveRa.Common;
-using TelveRa.CustomControl;
-using Newtonsoft.Json.Linq;
 using System;
-using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
@@ -16,9 +10,6 @@ namespace TelveRa
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Insert_Inven : ContentPage
     {
-        string LocBarcode = null;
-        ProdInfo productdata = null;
-
         Label L_InsertTitle;
         Label L_Loc;
         Entry E_Box;
@@ -35,15 +26,6 @@ namespace TelveRa
         Label L_Speccode;
         Label L_Prodname;
         Label L_Koreaname;
-
-        public Insert_Inven()
-        {
-            InitializeComponent();
-
-            NavigationPage.SetHasNavigationBar(this, false);
-
-            On<iOS>().SetUseSafeArea(true);
-        }
 
         private void InitializeComponent()
         {
@@ -307,203 +289,6 @@ namespace TelveRa
             entry.Unfocused += Entry_Unfocused;
             entry.Completed += E_Box_Completed;
             return entry;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-        }
-        private async void Insert_Clicked(object sender, EventArgs e)
-        {
-
-            #region 물류센터 체크
-
-            if (Global.WMSMyInfoData.WMSAuth != 5)
-            {
-                List<string> wmsCode1 = new List<string> { "1234", "1235", "1236", "1237", "1238", "1239" };
-                List<string> wmsCode2 = new List<string> { "1604", "1605" };
-
-                if (((Global.WarehouseIdx == 0) && (wmsCode1.Contains(Global.WMSMyInfoData.WMSID))) ||
-                    ((Global.WarehouseIdx == 2) && (wmsCode2.Contains(Global.WMSMyInfoData.WMSID))))
-                {
-                    await DisplayAlert("확인", "등록권한을 확인바랍니다.", "확인");
-                    return;
-                }
-            }
-
-            #endregion
-
-            if (E_Box.Text == null)
-            {
-                await DisplayAlert("확인", "박스 수량을 입력바랍니다.", "확인");
-                return;
-            }
-
-            if (E_Bulk.Text == null)
-            {
-                await DisplayAlert("확인", "단품 수량을 입력바랍니다.", "확인");
-                return;
-            }
-
-            bool answer = await DisplayAlert("확인", "차량의 입고검품을 완료하였습니까?", "예", "아니오");
-            if (!answer)
-            {
-                return;
-            }
-
-            int totBulk = int.Parse(E_BoxBulk.Text) * int.Parse(E_Box.Text) + int.Parse(E_Bulk.Text);
-            JArray wsentData = new JArray();
-            JObject sentData = new JObject();
-
-            foreach (var obj in Global.WMSLocData)
-            {
-                if (LocBarcode == obj.Barcode)
-                {
-                    sentData = new JObject
-                    {
-                        { "BizNo", Global.UserCompanyCode },
-                        { "UserID", Global.UserCode },
-                        { "PDate", DateTime.Now.ToString("yyyyMMdd") },
-                        { "OutWareKey", Global.InputSendKey },
-                        { "InWareKey", Global.WarehouseKey },
-                        { "InLocKey", obj.LocKey },
-                        { "INAKey", productdata.INAkey },
-                        { "Box", int.Parse(E_Box.Text) },
-                        { "Bulk", int.Parse(E_Bulk.Text) },
-                        { "BulkQty", totBulk },
-                        { "Work", "Use" }
-                    };
-                    wsentData.Add(sentData);
-                    await JsonClient.GetResult($"api/wms/WmsTransLogInsert4", sentData.ToString());
-                    string res1 = await JsonClient.GetResult($"api/wms/WmsLocStockUpSert1", wsentData.ToString());
-                    JArray resultAnswer1 = JArray.Parse(await JsonClient.GetResult($"api/wms/WmsSearchLocStock?CustomKey={Global.WarehouseKey}&LocKey={obj.LocKey}&ProdKey={productdata.MyKey}"));
-
-                    if (res1 != "[]")
-                    {
-                        await DisplayAlert("완료", "입고처리가 완료 되었습니다.\r\n정상 등록되었는지 확인바랍니다.", "확인");
-
-                        JObject getData = new JObject()
-                        {
-                            {"BizNo",Global.UserCompanyCode},
-                            {"CustomKey",Global.WarehouseKey},
-                            {"ProdKey", productdata.MyKey },
-                        };
-                        //  Loc에서 들어가야 할 현재고
-                        string NowloadStock = await JsonClient.GetResult($"api/wms/WmsLocStockSearch", getData.ToString());
-                        dynamic NowloadProdData = JArray.Parse(NowloadStock);
-
-                        double NowloadStockQty = NowloadProdData[0].LocQty;
-                        double NowStockQty = totBulk + NowloadStockQty;// 검품한 제품의 단품수 + 제품이 있었던 LOC수량
-
-                        if (Global.WMSMyInfoData.WMSAuth != 2 && Global.WMSMyInfoData.WMSAuth != 5)
-                        {
-                            string QRText = $"Location.{resultAnswer1[0]["LocCode"]},";
-                            QRText += $"Prodcode.{resultAnswer1[0]["ProdCode"]},";
-                            QRText += $"PNum.{resultAnswer1[0]["InventoryKey"]},";
-                            QRText += $"Product.{resultAnswer1[0]["ProdName"]}\r\n";
-                            QRText += $"Qty.{NowStockQty}";
-
-                            Xamarin.Essentials.Clipboard.SetTextAsync(QRText);
-                        }
-                        else
-                        {
-                            string QRText = $"{resultAnswer1[0]["ProdCode"]},";
-                            QRText += $"{resultAnswer1[0]["ProdName"]},";
-                            QRText += $"{resultAnswer1[0]["Size1"]},";
-                            QRText += $"{resultAnswer1[0]["Size2"]},";
-                            QRText += $"{resultAnswer1[0]["Color"]},";
-                            QRText += $"{resultAnswer1[0]["LocCode"]}\r\n";
-                            QRText += $"Qty.{NowStockQty}";
-
-                            Xamarin.Essentials.Clipboard.SetTextAsync(QRText);
-                        }
-
-                        await Navigation.PopAsync();
-                        return;
-                    }
-                }
-            }
-        }
-
-        private void E_Box_Completed(object sender, EventArgs e)
-        {
-            E_Bulk.Focus();
-        }
-        private void Entry_Unfocused(object sender, FocusEventArgs e)
-        {
-            decimal nonCheck;
-            bool OnlyNum = decimal.TryParse(((Entry)sender).Text, out nonCheck);
-
-            if (((Entry)sender).Text != "0")
-            {
-                if (string.IsNullOrWhiteSpace(((Entry)sender).Text) || Regex.IsMatch(((Entry)sender).Text, @"[^\d]") || ((Entry)sender).Text == "00" || !OnlyNum)
-                {
-                    ((Entry)sender).Text = "";
-                    ((Entry)sender).Focus();
-                    return;
-                }
-            }
-            else
-            {
-                ((Entry)sender).Text = "0";
-                return;
-            }
-
-            #region 숫자는 맞지만 앞의 숫자가 0일때 0 제거
-            if (((Entry)sender).Text == null)
-            {
-                ((Entry)sender).Text = "0";
-                return;
-            }
-
-            for (int i = 0; i < ((Entry)sender).Text.Length; i++)
-            {
-                if (ValueConverters.CharTypeConverter(((Entry)sender).Text[0]) == ValueConverters.CharType.None ||
-                    ValueConverters.CharTypeConverter(((Entry)sender).Text[0]) == ValueConverters.CharType.Korean)
-                {
-                    ((Entry)sender).Text = "0";
-                    return;
-                }
-                if (((Entry)sender).Text[0] == '-')
-                {
-                    ((Entry)sender).Text = "0";
-                    return;
-                }
-                if (((Entry)sender).Text.Length > 1 && ((Entry)sender).Text[0] == '0')
-                {
-                    ((Entry)sender).Text = ((Entry)sender).Text.Remove(0, 1);
-                }
-                else
-                {
-                    break;
-                }
-            }
-            #endregion
-
-            if (productdata.BoxCont == "")
-            {
-                E_BoxBulk.Text = "0";
-            }
-            else
-            {
-                if (((Entry)sender).Text == "" || ((Entry)sender).Text == null)
-                {
-                    E_BoxBulk.Text = "0";
-                }
-                else
-                {
-                    int boxCheck;
-                    bool intcheck = int.TryParse(((Entry)sender).Text, out boxCheck);
-                    if (!intcheck)
-                    {
-                        return;
-                    }
-                    else
-                    {
-                        E_BoxBulk.Text = (int.Parse(((Entry)sender).Text) * Convert.ToInt32(productdata.BoxCont)).ToString();
-                    }
-                }
-            }
         }
     }
 }

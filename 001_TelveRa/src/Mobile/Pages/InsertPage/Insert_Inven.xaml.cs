@@ -7,7 +7,6 @@ using TelveRa.CommonPage;
 using Xamarin.Essentials;
 using BarcodeScanner.Mobile;
 using MySqlConnector;
-using TelveRa.InsertPage;
 using TelveRa.ModelCS;
 
 namespace TelveRa

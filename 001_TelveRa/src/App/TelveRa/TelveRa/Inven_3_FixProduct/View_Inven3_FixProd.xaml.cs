@@ -1,4 +1,3 @@
-using CheckBoxPageTest.Views;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,0 +1,6 @@
+namespace TelveRa
+{
+    public class Android_Login : LoginPage
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TelveRa
+{
+    public class iOS_Login : LoginPage
+    {
+    }
+}
