@@ -68,7 +68,9 @@ namespace Phone
 
         public static AndroidPhone Start(string dataDir)
         {
+            // ko-KR as the app's Android devices format it (Mono's culture data): dates as yyyy-MM-dd.
             var korean = new CultureInfo("ko-KR");
+            korean.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = korean;
             CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = korean;
             Assembly android = Assembly.Load("TelveRa.Android");
@@ -111,18 +113,23 @@ namespace Phone
                 else notes.AppendLine("! answer the dialog first (yes, no" + (dialog.IsPrompt ? ", answer TEXT)" : ")"));
                 return;
             }
-            string name = rest.Split(' ')[0], arg = rest.Contains(' ') ? rest.Substring(name.Length + 1) : "";
             switch (verb)
             {
                 case "quit": DeviceHost.QuitRequested = true; return;
+                case "yes": case "no": case "answer": notes.AppendLine("! no dialog is open"); return;
                 case "back": Back(); return;
                 case "scan":
                     CameraView camera = Visible().OfType<CameraView>().FirstOrDefault();
                     if (camera == null) notes.AppendLine("! no camera on screen"); else camera.Read(rest);
                     return;
             }
+            // X may hold spaces: the longest run of leading words that names something, then the argument.
+            string name = rest, arg = "";
+            string[] words = rest.Split(' ');
+            if (verb == "type" || verb == "pick" || verb == "slide")
+                for (int i = words.Length - 1; i >= 1; i--)
+                    if (Find(string.Join(" ", words.Take(i))) != null) { name = string.Join(" ", words.Take(i)); arg = string.Join(" ", words.Skip(i)); break; }
             Element target = Find(name);
-            if (target == null && verb == "type" && Find(rest) is Entry) { target = Find(rest); arg = ""; }
             if (target == null) { notes.AppendLine("! nothing named " + name + " on screen"); return; }
             switch (verb)
             {
