@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Activity = Android.App.Activity;
@@ -85,12 +86,20 @@ namespace Phone
             return phone;
         }
 
-        // A new process of the app: its static fields start from their initial values.
+        // A new process of the app: its static fields start again from the values they had at the first start.
+        static Dictionary<FieldInfo, object> initialStatics;
+
         static void ResetStatics(params Assembly[] assemblies)
         {
-            foreach (Type type in assemblies.SelectMany(a => a.GetTypes()))
-                if (type.TypeInitializer != null && !type.IsGenericTypeDefinition && !type.Name.Contains('<'))
-                    type.TypeInitializer.Invoke(null, null);
+            if (initialStatics == null)
+            {
+                List<Type> types = assemblies.SelectMany(a => a.GetTypes()).Where(t => !t.IsGenericTypeDefinition && !t.Name.Contains('<')).ToList();
+                foreach (Type type in types) RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                initialStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+            }
+            foreach (KeyValuePair<FieldInfo, object> field in initialStatics)
+                field.Key.SetValue(null, field.Value is System.Collections.ICollection ? Activator.CreateInstance(field.Value.GetType()) : field.Value);
         }
 
         public string Send(string command)

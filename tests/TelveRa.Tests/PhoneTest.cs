@@ -83,6 +83,7 @@ namespace TelveRa.Tests
 
         static string Check(string screen)
         {
+            System.IO.File.AppendAllText("/tmp/screens.txt", screen + "\n-----\n");
             Assert.DoesNotContain("CRASH", screen);
             Assert.DoesNotMatch("(?m)^! ", screen);
             return screen;
