@@ -315,6 +315,7 @@ namespace TelveRa
                         if (!l_str.Equals("0"))
                         {
                             Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert(l_str));
+                            Common_Data.Selected_Barcode = "";
                             await Navigation.PopAsync();
                             return;
                         }
