@@ -8,11 +8,11 @@ namespace TelveRa.Tests
         static void RoundThree(string q3ForTheRest)
         {
             Db.Exec("UPDATE c_mainlocation SET complete1 = 1, complete2 = 1; " +
-                    "INSERT INTO seni_inven_3 (location, prodcode, q1, user1, q2, user2, q3, user3, warehouse) VALUES " +
-                    "('A01-01', 'P001', 10, 'kim', 10, 'lee', 10, 'Server', '본사_main'), " +
-                    "('A01-01', 'P002', 4, 'kim', 5, 'lee', " + q3ForTheRest + ", '본사_main'), " +
-                    "('A01-02', 'P003', 7, 'kim', 0, '', " + q3ForTheRest + ", '본사_main'), " +
-                    "('B02-01', 'P003', 3, 'lee', 3, 'lee', 3, 'Server', '본사_main')");
+                    "INSERT INTO seni_inven_3 (location, prodcode, q1, user1, q2, user2, q3, user3, warehouse, wdate) VALUES " +
+                    "('A01-01', 'P001', 10, 'kim', 10, 'lee', 10, 'Server', '본사_main', '2026-12-01'), " +
+                    "('A01-01', 'P002', 4, 'kim', 5, 'lee', " + q3ForTheRest + ", '본사_main', '2026-12-01'), " +
+                    "('A01-02', 'P003', 7, 'kim', 0, '', " + q3ForTheRest + ", '본사_main', '2026-12-01'), " +
+                    "('B02-01', 'P003', 3, 'lee', 3, 'lee', 3, 'Server', '본사_main', '2026-12-01')");
         }
 
         [Fact]
