@@ -83,7 +83,6 @@ namespace TelveRa.Tests
 
         static string Check(string screen)
         {
-            System.IO.File.AppendAllText("/tmp/screens.txt", screen + "\n-----\n");
             Assert.DoesNotContain("CRASH", screen);
             Assert.DoesNotMatch("(?m)^! ", screen);
             return screen;
