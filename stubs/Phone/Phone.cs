@@ -63,6 +63,7 @@ namespace Phone
         static readonly TimeSpan Limit = TimeSpan.FromSeconds(120);
         readonly MainLoop loop = new MainLoop();
         readonly StringBuilder notes = new StringBuilder();
+        bool asleep;
 
         public bool Ended => loop.Crash != null || DeviceHost.QuitRequested;
         public Application App => DeviceHost.App;
@@ -113,6 +114,7 @@ namespace Phone
 
         void Do(string verb, string rest)
         {
+            if (asleep) { asleep = false; App.SendResume(); }
             Dialog dialog = DeviceHost.Dialogs.FirstOrDefault();
             if (dialog != null)
             {
@@ -124,7 +126,7 @@ namespace Phone
             }
             switch (verb)
             {
-                case "quit": DeviceHost.QuitRequested = true; return;
+                case "quit": App?.SendSleep(); DeviceHost.QuitRequested = true; return;
                 case "yes": case "no": case "answer": notes.AppendLine("! no dialog is open"); return;
                 case "back": Back(); return;
                 case "scan":
@@ -190,7 +192,15 @@ namespace Phone
                 return;
             }
             Page page = App?.ShownPage;
-            if (page != null && !page.SendBackButtonPressed() && App.ModalStack.Contains(page)) page.Navigation.PopAsync();
+            if (page == null || page.SendBackButtonPressed()) return;
+            if (App.ModalStack.Contains(page)) page.Navigation.PopAsync();
+            else
+            {
+                // Nothing took the back button on the first page: Android puts the app in the background.
+                asleep = true;
+                App.SendSleep();
+                notes.AppendLine("(the app is in the background; the next command brings it back)");
+            }
         }
 
         static IEnumerable<Element> Ancestors(Element element)

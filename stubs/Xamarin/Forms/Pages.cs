@@ -137,6 +137,8 @@ namespace Xamarin.Forms
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }
         internal void SendStart() => OnStart();
+        public void SendSleep() => OnSleep();
+        public void SendResume() => OnResume();
 
         internal void UpdateShown()
         {
