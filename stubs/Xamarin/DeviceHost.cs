@@ -34,6 +34,7 @@ namespace Xamarin
             App = null; Popup = null; Focused = null; QuitRequested = false;
             Toasts.Clear(); Opened.Clear(); Dialogs.Clear();
             DependencyService.Reset();
+            Essentials.DeviceInfo.Platform = Essentials.DevicePlatform.Unknown;
         }
 
         internal static Task<string> Show(Dialog dialog)

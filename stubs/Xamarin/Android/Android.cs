@@ -20,7 +20,7 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum ScreenOrientation { Unspecified = -1, Sensor = 4 }
+    public enum ScreenOrientation { Sensor = 4 }
 
     [Flags]
     public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
@@ -42,7 +42,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
         public Content.PM.ScreenOrientation ScreenOrientation { get; set; }

@@ -30,12 +30,9 @@ namespace Xamarin.Essentials
 
     public sealed class DevicePlatform
     {
-        readonly string name;
-        DevicePlatform(string name) { this.name = name; }
-        public static readonly DevicePlatform Android = new DevicePlatform("Android");
-        public static readonly DevicePlatform iOS = new DevicePlatform("iOS");
-        public static readonly DevicePlatform Unknown = new DevicePlatform("Unknown");
-        public override string ToString() => name;
+        public static readonly DevicePlatform Android = new DevicePlatform();
+        public static readonly DevicePlatform iOS = new DevicePlatform();
+        public static readonly DevicePlatform Unknown = new DevicePlatform();
     }
 
     public static class DeviceInfo

@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms.Core: bindable objects, the element tree, bindings and resources.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -134,7 +133,7 @@ namespace Xamarin.Forms
         protected override void SetItem(int index, T item) { base.SetItem(index, item); owner.Adopt(item); }
     }
 
-    public sealed class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public sealed class ResourceDictionary
     {
         readonly Dictionary<string, object> entries = new Dictionary<string, object>();
         internal Element Owner;
@@ -145,11 +144,7 @@ namespace Xamarin.Forms
             set { entries[key] = value; Owner?.Refresh(); }
         }
 
-        public void Add(string key, object value) => this[key] = value;
-        public bool ContainsKey(string key) => entries.ContainsKey(key);
         public bool TryGetValue(string key, out object value) => entries.TryGetValue(key, out value);
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => entries.GetEnumerator();
 
         internal static bool TryFind(Element element, string key, out object value)
         {
@@ -178,7 +173,6 @@ namespace Xamarin.Forms
         public double RotationX { get; set; }
         public double RotationY { get; set; }
         public double Scale { get; set; } = 1;
-        public bool IsFocused => DeviceHost.Focused == this;
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
 

@@ -18,7 +18,6 @@ namespace Xamarin.Forms
 
     public class Page : VisualElement
     {
-        public string Title { get; set; }
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
@@ -148,7 +147,7 @@ namespace Xamarin.Forms
             if (top == shown) return;
             Page old = shown;
             shown = top;
-            if (old is VisualElement && DeviceHost.Focused?.FindPage() == old) DeviceHost.Focused = null;
+            if (old != null && DeviceHost.Focused?.FindPage() == old) DeviceHost.Focused = null;
             old?.SendDisappearing();
             top?.SendAppearing();
         }

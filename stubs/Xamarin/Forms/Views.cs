@@ -60,7 +60,6 @@ namespace Xamarin.Forms
     {
         public static ImageSource FromResource(string resource, Assembly sourceAssembly) => new StreamImageSource { Resource = resource, Assembly = sourceAssembly };
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromFile(string file) => new FileImageSource { File = file };
     }
 
     public sealed class StreamImageSource : ImageSource
@@ -74,12 +73,6 @@ namespace Xamarin.Forms
     {
         public Uri Uri { get; set; }
         public override string ToString() => Uri.ToString();
-    }
-
-    public sealed class FileImageSource : ImageSource
-    {
-        public string File { get; set; }
-        public override string ToString() => File;
     }
 
     public class Image : View
