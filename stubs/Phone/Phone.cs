@@ -119,7 +119,7 @@ namespace Phone
             if (dialog != null)
             {
                 if (verb == "yes") dialog.Close(dialog.IsPrompt ? dialog.Text ?? "" : "yes");
-                else if (verb == "no") dialog.Close(null);
+                else if (verb == "no" || verb == "back") dialog.Close(null);
                 else if (verb == "answer" && dialog.IsPrompt) dialog.Close(rest);
                 else notes.AppendLine("! answer the dialog first (yes, no" + (dialog.IsPrompt ? ", answer TEXT)" : ")"));
                 return;
