@@ -114,6 +114,7 @@ namespace Phone
 
         void Do(string verb, string rest)
         {
+            if (verb == "quit") { App?.SendSleep(); DeviceHost.QuitRequested = true; return; }
             if (asleep) { asleep = false; App.SendResume(); }
             Dialog dialog = DeviceHost.Dialogs.FirstOrDefault();
             if (dialog != null)
@@ -126,7 +127,6 @@ namespace Phone
             }
             switch (verb)
             {
-                case "quit": App?.SendSleep(); DeviceHost.QuitRequested = true; return;
                 case "yes": case "no": case "answer": notes.AppendLine("! no dialog is open"); return;
                 case "back": Back(); return;
                 case "scan":
@@ -159,8 +159,7 @@ namespace Phone
                     if (collection.RemainingItemsThreshold >= 0) collection.SendRemainingItemsThresholdReached();
                     break;
                 case "refresh":
-                    RefreshView refresh = Ancestors(target).OfType<RefreshView>().FirstOrDefault()
-                        ?? Visible().OfType<RefreshView>().FirstOrDefault(r => Ancestors(target).Contains(r.Content));
+                    RefreshView refresh = Ancestors(target).OfType<RefreshView>().FirstOrDefault();
                     if (refresh == null) notes.AppendLine("! " + name + " can't be pulled"); else refresh.IsRefreshing = true;
                     break;
                 case "slide" when target is Slider slider && double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out double value):
