@@ -39,7 +39,7 @@ namespace Xamarin.Forms
     {
         readonly Dictionary<BindableProperty, object> values = new Dictionary<BindableProperty, object>();
         readonly Dictionary<BindableProperty, Binding> bindings = new Dictionary<BindableProperty, Binding>();
-        internal readonly Dictionary<BindableProperty, string> DynamicKeys = new Dictionary<BindableProperty, string>();
+        readonly Dictionary<BindableProperty, string> dynamicKeys = new Dictionary<BindableProperty, string>();
         object context;
         bool hasContext;
 
@@ -66,7 +66,7 @@ namespace Xamarin.Forms
 
         public void SetDynamicResource(BindableProperty property, string key)
         {
-            DynamicKeys[property] = key;
+            dynamicKeys[property] = key;
             ApplyDynamicResources();
         }
 
@@ -80,7 +80,7 @@ namespace Xamarin.Forms
 
         internal void ApplyDynamicResources()
         {
-            foreach (KeyValuePair<BindableProperty, string> d in DynamicKeys.ToList())
+            foreach (KeyValuePair<BindableProperty, string> d in dynamicKeys.ToList())
                 if (ResourceDictionary.TryFind(this as Element, d.Value, out object value))
                     SetValue(d.Key, XamlLoader.ConvertValue(value, d.Key.ReturnType, d.Key.PropertyName));
         }
