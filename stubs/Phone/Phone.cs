@@ -253,6 +253,7 @@ namespace Phone
                 case Button button: return button.Text;
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text;
                 case RadioButton radio: return radio.Content?.ToString();
+                case Image image: return image.Source?.ToString();
                 default: return null;
             }
         }

@@ -130,7 +130,7 @@ namespace TelveRa.Tests
             Assert.Contains("Camera [Camera]: scanning, front, torch on, zoom 0.25", Screen);
             Assert.Contains("Slider [ZoomSlider]: 0.25", Screen);
 
-            Do("tap 후레시", "back");
+            Do("tap 후레시", "tap TelveRa.CommonImages.goback.png");
             Assert.Contains("=== View_Inven ===", Screen);
             Do("tap 스캔", "scan A01-01");
             Assert.Contains("=== Input_Inven ===", Screen);

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using Phone;
 using Xunit;
 
 namespace TelveRa.Tests
@@ -150,6 +152,18 @@ namespace TelveRa.Tests
             Assert.Contains("ALERT TelveRa: 프로그램을 종료합니다. [확인/취소]", Screen);
             Do("no");
             Assert.Contains("=== Android_Login ===", Screen);
+
+            // "yes" ends the app's process, so the phone runs as a process of its own here.
+            var start = new ProcessStartInfo("dotnet", typeof(AndroidPhone).Assembly.Location) { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.Environment["PHONE_DATA"] = DataDir;
+            using (Process phone = Process.Start(start))
+            {
+                phone.StandardInput.Write("back\nyes\nback\n");
+                phone.StandardInput.Close();
+                string output = phone.StandardOutput.ReadToEnd();
+                Assert.True(phone.WaitForExit(30000));
+                Assert.EndsWith("ALERT TelveRa: 프로그램을 종료합니다. [확인/취소]\n> yes\n", output);
+            }
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace TelveRa
         {
             if (await Application.Current.MainPage.DisplayAlert(Common_Data.GetAppName, "프로그램을 종료합니다.", "확인", "취소"))
             {
-                System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
         }
 

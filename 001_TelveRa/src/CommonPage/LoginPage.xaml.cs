@@ -322,7 +322,7 @@ namespace TelveRa
             confirm = await DisplayAlert(Common_Data.GetAppName, "프로그램을 종료합니다.", "확인", "취소");
             if (confirm == true)
             {
-                System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
             }
         }
 
