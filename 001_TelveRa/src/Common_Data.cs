@@ -132,8 +132,9 @@ namespace TelveRa
         /// </summary>
         public static void make_4(int su, int cost, string date)
         {
-            MySqlConnection conn = new MySqlConnection(connStr);
+            using MySqlConnection conn = new MySqlConnection(connStr);
             conn.Open();
+            MySqlTransaction tran = conn.BeginTransaction();
             string[] sqls =
             {
                 "DELETE FROM seni_inven_4 WHERE warehouse = @warehouse",
@@ -154,13 +155,14 @@ namespace TelveRa
             };
             foreach (string sql in sqls)
             {
-                MySqlCommand cmd = new MySqlCommand(sql, conn);
+                MySqlCommand cmd = new MySqlCommand(sql, conn, tran);
                 cmd.Parameters.AddWithValue("@warehouse", SelectedWH_Name);
                 cmd.Parameters.AddWithValue("@date", date);
                 cmd.Parameters.AddWithValue("@su", su);
                 cmd.Parameters.AddWithValue("@cost", cost);
                 cmd.ExecuteNonQuery();
             }
+            tran.Commit();
             conn.Close();
         }
     }

@@ -36,6 +36,13 @@ namespace TelveRa.Tests
             Do("refresh CV_Inven", "more CV_Inven");
             Assert.Contains("  1: A01-02 | 4 |", Screen);
 
+            Db.Exec("INSERT INTO seni_inven_1_2 (num_gb, location, prodcode, quantity, user, warehouse) " +
+                    "SELECT 1, 'A01-02', 'P003', seq, 'kim', '본사_main' FROM seq_1_to_50 UNION ALL SELECT 1, 'B02-01', 'P003', 99, 'kim', '본사_main'");
+            Do("type E_Location a01", "tap 검색", "more CV_Inven");
+            Assert.Contains("  51: A01-02 | 1 | Green Cup", Screen);
+            Assert.DoesNotContain("  52: ", Screen);
+            Assert.DoesNotContain("B02-01", Screen);
+
             Do("type E_Location Z99", "tap 검색");
             Assert.Contains("toast: 잘못된 위치바코드입니다.", Screen);
             Do("type E_Location a01-01", "tap 검색");

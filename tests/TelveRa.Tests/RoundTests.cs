@@ -1,3 +1,4 @@
+using MySqlConnector;
 using Xunit;
 
 namespace TelveRa.Tests
@@ -20,14 +21,14 @@ namespace TelveRa.Tests
         {
             Db.Exec("INSERT INTO seni_inven_1_2 (num_gb, location, prodcode, quantity, user, warehouse) VALUES " +
                     "(1, 'A01-01', 'P001', 10, 'kim', '본사_main'), (2, 'A01-01', 'P001', 10, 'lee', '본사_main'), " +
-                    "(1, 'A01-01', 'P002', 4, 'kim', '본사_main'), (2, 'A01-01', 'P002', 5, 'lee', '본사_main'), " +
+                    "(1, 'A01-01', 'P002', 4, 'kim', '본사_main'), (2, 'A01-01', 'P002', 5, 'lee', '본사_main'), (1, 'A01-01', 'P002', 2, 'lee', '본사_main'), " +
                     "(1, 'A01-02', 'P003', 7, 'kim', '본사_main')");
             Login();
             Do("tap 1차", "tap 완료");
             Assert.Contains("=== View_InvenHistory ===", Screen);
-            Assert.Contains("  0: A01-01 | 2 | 14\n  1: A01-02 | 1 | 7\n", Screen);
+            Assert.Contains("  0: A01-01 | 3 | 16\n  1: A01-02 | 1 | 7\n", Screen);
             Do("pick CV_InvenHistory 0");
-            Assert.Contains("  0: A01-01 | 10 | kim | Blue Mug\n  1: A01-01 | 4 | kim | Red Plate\n", Screen);
+            Assert.Contains("  0: A01-01 | 10 | kim | Blue Mug\n  1: A01-01 | 4 | kim | Red Plate\n  2: A01-01 | 2 | lee | Red Plate\n", Screen);
 
             Do("back", "tap 부여된 모든 주소 완료");
             Assert.Contains("ALERT 1 차 재고 조사 확정 선택: 부여된 2개의 주소를 모두 완료 합니다. [확인/취소]", Screen);
@@ -54,7 +55,18 @@ namespace TelveRa.Tests
             Assert.Contains("  0: A01-01 | 4 |", Screen);
             Do("tap B_CVL2");
             Assert.Contains("  0: A01-02 | 7 |", Screen);
-            Do("type E_List green", "tap 검색");
+
+            Db.Exec("UPDATE seni_inven_3 SET q3 = 4, user3 = 'lee' WHERE location = 'A01-01'");
+            const string connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE user = 'telvera'";
+            MySqlConnection.ClearAllPools();
+            string before = Db.Scalar(connections, Db.Main + "Pooling=false;");
+            Do("pick CV_Inven 1");
+            Assert.Contains("toast: 작업이 완료된 품목입니다.", Screen);
+            MySqlConnection.ClearAllPools();
+            Assert.Equal(before, Db.Scalar(connections, Db.Main + "Pooling=false;"));
+            Db.Exec("UPDATE seni_inven_3 SET q3 = NULL, user3 = NULL WHERE location = 'A01-01'");
+
+            Do("back", "type E_List green", "tap 검색");
             Assert.DoesNotContain("Red Plate", Screen);
 
             Do("pick CV_Inven 0");
@@ -87,6 +99,12 @@ namespace TelveRa.Tests
             Assert.Contains("=== Input_Inven ===", Screen);
             Assert.Contains("toast: A01-02 - 8800000000011 : 1차 또는 2차 조사가 완료 되지 않은 주소입니다.", Screen);
             Assert.Equal("0", Db.Scalar("SELECT COUNT(*) FROM seni_inven_3 WHERE location = 'A01-02' AND prodcode = 'P001'"));
+
+            Do("back", "tap 스캔");
+            Common_Data.connStr = "Server=localhost;Port=1;Database=telvera;User ID=telvera;Password=telvera;";
+            Do("scan A01-01");
+            Assert.Contains("=== ErrorPage ===", Screen);
+            Common_Data.connStr = Common_Data.Mconn;
         }
 
         [Fact]
@@ -179,6 +197,14 @@ namespace TelveRa.Tests
             Assert.Contains("Chart [MC_View]: 1 82.4% | 2 47.1% | 3 0.0% | 4 0.0%", Screen);
             Assert.Contains("RadioButton [R_B3]: (x) 전산 수량", Screen);
             Assert.Contains("Label: 14 /\r\n17", Screen);
+
+            Db.Exec("TRUNCATE seni_loglist");
+            Login();
+            Do("tap I_Status");
+            Assert.Contains("Label: 불러올 Data가 없습니다.", Screen);
+            Db.Exec("TRUNCATE seni_loglist; INSERT INTO seni_loglist (wdate, action, tablename, number, user, warehouse) VALUES ('2026-12-02 11:45', 'UPDATE', 'seni_inven_3', 3, 'kim', '본사_main')");
+            Do("tap 새로고침");
+            Assert.Contains("Label: 불러올 Data가 없습니다.", Screen);
         }
     }
 }

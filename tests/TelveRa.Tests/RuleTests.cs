@@ -1,3 +1,4 @@
+using MySqlConnector;
 using Xunit;
 
 namespace TelveRa.Tests
@@ -69,6 +70,10 @@ namespace TelveRa.Tests
                 Db.Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', prodcode, def4, def4cost) ORDER BY prodcode SEPARATOR '|') FROM seni_inven_4"));
             Assert.Equal("P003 Server|P004 Server",
                 Db.Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', prodcode, user4) ORDER BY prodcode SEPARATOR '|') FROM seni_inven_3 WHERE q4 = q3"));
+
+            Assert.ThrowsAny<MySqlException>(() => Common_Data.make_4(3, 2000, "12월5일"));
+            Assert.Equal("4", Db.Scalar("SELECT COUNT(*) FROM seni_inven_4"));
+            Assert.Equal("2", Db.Scalar("SELECT COUNT(*) FROM seni_inven_3 WHERE user4 = 'Server'"));
         }
 
         [Fact]

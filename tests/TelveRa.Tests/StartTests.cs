@@ -12,8 +12,11 @@ namespace TelveRa.Tests
             Assert.Contains("=== Android_Login ===", Start());
             Assert.Contains("Entry [Uid]: \"\"", Screen);
             Assert.Contains("Label: 2.1.1.0", Screen);
+            Do("enter Upw");
+            Assert.Contains("toast: 아이디 또는 비밀번호 오류입니다.", Screen);
             Login();
             Assert.Contains("=== MainPage ===", Screen);
+            Assert.Equal("", Xamarin.Essentials.Preferences.Get("LoginPW", ""));
 
             Assert.Contains("Entry [Uid]: \"kim\"", Start());
         }
@@ -51,6 +54,7 @@ namespace TelveRa.Tests
             Assert.Contains("=== MainPage ===", Screen);
             Assert.Equal("4321", Db.Scalar("SELECT pw FROM c_user WHERE user = 'jung'"));
             Assert.Equal("FALSE", Db.Scalar("SELECT check_pw FROM c_user WHERE user = 'jung'"));
+            Assert.Equal("", Xamarin.Essentials.Preferences.Get("LoginPW", ""));
         }
 
         [Fact]
@@ -130,6 +134,10 @@ namespace TelveRa.Tests
             Assert.Equal(0, Common_Data.RetryCnt);
             Do("back");
             Assert.Contains("=== ErrorPage ===", Screen);
+
+            Do("tap B_BeforePage");
+            Assert.Contains("=== ErrorPage ===", Screen);
+            Assert.Contains("버전 확인에 실패 했습니다.", Screen);
 
             Common_Data.connStr = Common_Data.Mconn;
             Do("tap B_BeforePage");

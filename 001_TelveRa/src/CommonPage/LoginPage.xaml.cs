@@ -92,7 +92,7 @@ namespace TelveRa
         /// </summary>
         private void Upw_Completed(object sender, EventArgs e)
         {
-            this.Upw.Text = this.Upw.Text.Trim();
+            this.Upw.Text = this.Upw.Text?.Trim();
             LoginBtn_Clicked(sender, e);
         }
 
@@ -147,7 +147,7 @@ namespace TelveRa
                     else
                     {
                         Preferences.Set("LoginID", Common_Data.Uid);
-                        Preferences.Set("LoginPW", Common_Data.Upw);
+                        await SecureStorage.SetAsync("LoginPW", Common_Data.Upw);
                         if (Common_Data.Ugroup.Equals("매니저"))
                         {
                             if (!Common_Data.Check_Warehouse(Common_Data.Udept))
@@ -202,8 +202,8 @@ namespace TelveRa
                 {
                     System.Console.WriteLine("[[[[Check_app_init]]]] " + ex.ToString());
                     conn.Close();
+                    return _ret;
                 }
-                finally
                 {
                     conn.Open();
                     MySqlCommand cmd = new MySqlCommand("SELECT * from 0_app_init where AppName = 'TelveRa' ", conn);

@@ -33,7 +33,7 @@ namespace TelveRa
                             + ", (SELECT COUNT(DISTINCT USER) AS p3 FROM seni_loglist WHERE left(NUMBER,1) = 3 AND warehouse = @wh) AS p3 "
                             + ", (SELECT COUNT(DISTINCT USER) AS p4 FROM seni_loglist WHERE left(NUMBER,1) = 4 AND warehouse = @wh) AS p4 "
                             + ", (SELECT COUNT(DISTINCT USER) AS p5 FROM seni_loglist WHERE warehouse = @wh) AS p5 "
-                            + "FROM seni_loglist where warehouse = @wh GROUP BY p1 ";
+                            + "FROM DUAL ";
 
             MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
 
@@ -53,7 +53,7 @@ namespace TelveRa
                     {
                         L_T1.Text = mdr["t1"].ToString();
                         L_T2.Text = mdr["t2"].ToString();
-                        if (!string.IsNullOrEmpty(L_T1.Text) && !string.IsNullOrEmpty(L_T2.Text))
+                        if (!string.IsNullOrEmpty(L_T1.Text) && !L_T1.Text.Equals("0") && !string.IsNullOrEmpty(L_T2.Text))
                         {
                             DateTime t1 = DateTime.Parse(L_T1.Text);
                             TimeSpan t3 = DateTime.Parse(L_T2.Text) - t1;

@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials: preferences in a file of the device's storage, device and network
-// information, and the launcher and settings screen that the phone shows.
+// Stand-in for Xamarin.Essentials: preferences in a file of the device's storage, secure storage, device and
+// network information, and the launcher and settings screen that the phone shows.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +25,18 @@ namespace Xamarin.Essentials
             all[key] = value;
             Directory.CreateDirectory(DeviceHost.DataDir);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(all));
+        }
+    }
+
+    // The device's keystore-backed storage: kept in the phone's memory, never in the preferences file.
+    public static class SecureStorage
+    {
+        static readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        public static Task SetAsync(string key, string value)
+        {
+            values[key] = value;
+            return Task.CompletedTask;
         }
     }
 

@@ -48,7 +48,7 @@ namespace TelveRa
 
                     //  Android__Device 에 ID 와 PW 처리
                     Preferences.Set("LoginID", Common_Data.Uid);
-                    Preferences.Set("LoginPW", E_Upw.Text);
+                    SecureStorage.SetAsync("LoginPW", E_Upw.Text);
 
                     LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name, "로그인 성공 - 초기 비밀번호 변경", Common_Data.Uid, Common_Data.Udept);
                     App.Current.MainPage = new NavigationPage(new MainPage());

@@ -21,6 +21,8 @@ namespace TelveRa
         public int PageIndex = -1, Rt = 5;
 
         public string l_sortstr = "ORDER BY wdate DESC ";
+
+        public string l_search = string.Empty;
         
         public View_Inven()
         {
@@ -134,6 +136,7 @@ namespace TelveRa
         public void Get_Data_User(string l_sloc = "")
         {
             string add_query = string.Empty;
+            l_search = l_sloc;
             
             if (Common_Data.Selected_Num == 3)
             {
@@ -189,7 +192,7 @@ namespace TelveRa
                     {
                         conn.Close();
                         Common_Data.RetryCnt++;
-                        Get_Data_User();
+                        Get_Data_User(l_sloc);
                     }
                 }
             }
@@ -204,7 +207,7 @@ namespace TelveRa
                 activityIndicator.IsRunning = true;
                 await Task.Delay(Common_Data.Delay_1sec);
                 PageIndex++;
-                Get_Data_User();
+                Get_Data_User(l_search);
                 activityIndicator.IsRunning = false;
             }
         }
@@ -329,30 +332,41 @@ namespace TelveRa
             //코드가 가능한 체크
             if (!string.IsNullOrEmpty(Common_Data.Search_Location))
             {
-                if (!Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
+                MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+                try
                 {
-                    b_able = Common_Data.Check_Location_NComplete();
-                }
-                else
-                {
-                    MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
-                    conn.Open();
-
-                    string check_query = "SELECT location FROM seni_inven_3 WHERE location  = @location AND warehouse = @warehouse ";
-                    MySqlCommand cmd = new MySqlCommand(check_query, conn);
-                    cmd.Parameters.AddWithValue("@location", Common_Data.Search_Location);
-                    cmd.Parameters.AddWithValue("@warehouse", Common_Data.SelectedWH_Name);
-                    MySqlDataReader rdr = cmd.ExecuteReader();
-                    
-                    if (rdr.HasRows) b_able = true;
+                    if (!Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
+                    {
+                        b_able = Common_Data.Check_Location_NComplete();
+                    }
                     else
                     {
-                        b_able = false;
-                        E_Location.Text = Common_Data.Search_Location;
-                        DependencyService.Get<IMessage>().ShortAlert("1차, 2차 미완료 또는 잘못된 위치바코드입니다.");
-                    }
+                        conn.Open();
 
+                        string check_query = "SELECT location FROM seni_inven_3 WHERE location  = @location AND warehouse = @warehouse ";
+                        MySqlCommand cmd = new MySqlCommand(check_query, conn);
+                        cmd.Parameters.AddWithValue("@location", Common_Data.Search_Location);
+                        cmd.Parameters.AddWithValue("@warehouse", Common_Data.SelectedWH_Name);
+                        MySqlDataReader rdr = cmd.ExecuteReader();
+                    
+                        if (rdr.HasRows) b_able = true;
+                        else
+                        {
+                            b_able = false;
+                            E_Location.Text = Common_Data.Search_Location;
+                            DependencyService.Get<IMessage>().ShortAlert("1차, 2차 미완료 또는 잘못된 위치바코드입니다.");
+                        }
+
+                        conn.Close();
+                    }
+                }
+                catch (Exception ex)            // DB 접속 에러 발생한 경우 처리할 내용
+                {
                     conn.Close();
+                    Console.WriteLine("err : " + ex.ToString());
+                    bool l_net = Common_Data.Network_Check();
+                    Application.Current.MainPage = new NavigationPage(new ErrorPage(l_net, MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name, ex.ToString().Replace("'", " ")));
+                    return;
                 }
 
                 if (b_able.Equals(true))

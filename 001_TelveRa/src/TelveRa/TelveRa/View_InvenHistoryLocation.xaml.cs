@@ -45,7 +45,7 @@ namespace TelveRa
                 "WHERE a.num_gb = @num_gb AND " +
                 "a.location = @location AND " +
                 "a.warehouse = @warehouse " +
-                "GROUP BY a.prodcode ";
+                "GROUP BY a.prodcode, a.user, a.location, b.prodname ";
 
             MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
             try

@@ -63,6 +63,7 @@ namespace TelveRa
                                 {
                                     DependencyService.Get<IMessage>().ShortAlert("작업이 완료된 품목입니다.");
                                     B_OK.IsVisible = false;
+                                    conn.Close();
                                     return;
                                 }
                                 break;
