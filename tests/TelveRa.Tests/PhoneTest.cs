@@ -13,6 +13,7 @@ namespace TelveRa.Tests
     {
         public const string Main = "Server=localhost;Port=3306;Database=telvera;User ID=telvera;Password=telvera;";
         public const string Test = "Server=localhost;Port=3306;Database=telvera_test;User ID=telvera;Password=telvera;";
+        public const string Unreachable = "Server=localhost;Port=1;Database=telvera;User ID=telvera;Password=telvera;";
 
         public static void Exec(string sql, string server = Main)
         {

@@ -101,7 +101,7 @@ namespace TelveRa.Tests
             Assert.Equal("0", Db.Scalar("SELECT COUNT(*) FROM seni_inven_3 WHERE location = 'A01-02' AND prodcode = 'P001'"));
 
             Do("back", "tap 스캔");
-            Common_Data.connStr = "Server=localhost;Port=1;Database=telvera;User ID=telvera;Password=telvera;";
+            Common_Data.connStr = Db.Unreachable;
             Do("scan A01-01");
             Assert.Contains("=== ErrorPage ===", Screen);
             Common_Data.connStr = Common_Data.Mconn;

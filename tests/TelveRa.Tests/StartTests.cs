@@ -127,7 +127,7 @@ namespace TelveRa.Tests
         public void An_unreachable_database_shows_the_error_page_and_its_way_back_to_login()
         {
             Login();
-            Common_Data.connStr = "Server=localhost;Port=1;Database=telvera;User ID=telvera;Password=telvera;";
+            Common_Data.connStr = Db.Unreachable;
             Do("tap 1차");
             Assert.Contains("=== ErrorPage ===", Screen);
             Assert.Contains("TelveRa.View_Inven.Get_Data_User", Screen);
