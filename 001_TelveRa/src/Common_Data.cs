@@ -72,7 +72,7 @@ namespace TelveRa
         /// </summary>
         public static bool Check_Barcode(string barcode)
         {
-            MySqlConnection conn = new MySqlConnection(connStr);
+            using MySqlConnection conn = new MySqlConnection(connStr);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand("SELECT COUNT(*) FROM c_product WHERE barcode = @barcode", conn);
             cmd.Parameters.AddWithValue("@barcode", barcode);
@@ -87,7 +87,7 @@ namespace TelveRa
         public static bool Check_Location_NComplete(string location = null)
         {
             string num = Selected_Num.ToString().Substring(0, 1);
-            MySqlConnection conn = new MySqlConnection(connStr);
+            using MySqlConnection conn = new MySqlConnection(connStr);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand("SELECT complete" + num + " AS complete FROM c_mainlocation WHERE location = @location AND warehouse = @warehouse", conn);
             cmd.Parameters.AddWithValue("@location", location ?? Search_Location);
@@ -117,7 +117,7 @@ namespace TelveRa
         /// </summary>
         public static string Inven_1_2_check(string barcode)
         {
-            MySqlConnection conn = new MySqlConnection(connStr);
+            using MySqlConnection conn = new MySqlConnection(connStr);
             conn.Open();
             MySqlCommand cmd = new MySqlCommand("SELECT COUNT(*) FROM c_mainlocation WHERE location = @location AND warehouse = @warehouse AND complete1 = 1 AND complete2 = 1", conn);
             cmd.Parameters.AddWithValue("@location", Selected_Location);

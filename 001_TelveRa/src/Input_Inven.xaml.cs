@@ -319,29 +319,38 @@ namespace TelveRa
             bool l_bchk = true;
             Common_Data.Search_Barcode = Common_Data.Selected_Barcode;
 
-            if (!string.IsNullOrEmpty(Common_Data.Search_Barcode) && Common_Data.Check_Barcode(Common_Data.Search_Barcode))
+            try
             {
-                if (Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
+                if (!string.IsNullOrEmpty(Common_Data.Search_Barcode) && Common_Data.Check_Barcode(Common_Data.Search_Barcode))
                 {
-                    l_bchk = Check_3(Common_Data.Selected_Location, Common_Data.Search_Barcode);
-                }
+                    if (Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
+                    {
+                        l_bchk = Check_3(Common_Data.Selected_Location, Common_Data.Search_Barcode);
+                    }
 
-                if (l_bchk)
-                {
-                    await Navigation.PushAsync(new Insert_Inven());
+                    if (l_bchk)
+                    {
+                        await Navigation.PushAsync(new Insert_Inven());
+                    }
+                    else
+                    {
+                        DependencyService.Get<IMessage>().ShortAlert("해당 주소는 1차 또는 2차 조사가 완료 되지 않았습니다.");
+                    }
                 }
                 else
                 {
-                    DependencyService.Get<IMessage>().ShortAlert("해당 주소는 1차 또는 2차 조사가 완료 되지 않았습니다.");
+
+                    CV_Inven.SelectedItem = null;
+                    m_list.Clear();
+                    PageIndex = 0;
+                    Get_Data_Location();
                 }
             }
-            else
+            catch (Exception ex)            // DB 접속 에러 발생한 경우 처리할 내용
             {
-
-                CV_Inven.SelectedItem = null;
-                m_list.Clear();
-                PageIndex = 0;
-                Get_Data_Location();
+                Console.WriteLine("err : " + ex.ToString());
+                bool b_Network = Common_Data.Network_Check();
+                Application.Current.MainPage = new NavigationPage(new ErrorPage(b_Network, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ex.ToString().Replace("'", " ")));
             }
         }
         private void RefreshView_Refreshing(object sender, EventArgs e)

@@ -77,6 +77,12 @@ namespace TelveRa.Tests
             Do("scan 8800000000035");
             Assert.Contains("Label: Green Cup", Screen);
             Assert.Equal("2", Db.Scalar("SELECT COUNT(*) FROM seni_inven_1_2 WHERE location = 'A01-01' AND prodcode = 'P001'"));
+
+            Do("type E_Bulk 1", "tap 완료후 스캔");
+            Common_Data.connStr = Db.Unreachable;
+            Do("scan 8800000000011");
+            Assert.Contains("=== ErrorPage ===", Screen);
+            Common_Data.connStr = Common_Data.Mconn;
         }
 
         [Fact]
@@ -142,6 +148,12 @@ namespace TelveRa.Tests
             Do("tap 스캔", "scan A01-01");
             Assert.Contains("=== Input_Inven ===", Screen);
             Assert.Contains("Label: A01-01 위치 재고조사 리스트", Screen);
+
+            Do("tap 스캔");
+            Common_Data.connStr = Db.Unreachable;
+            Do("scan 8800000000011");
+            Assert.Contains("=== ErrorPage ===", Screen);
+            Common_Data.connStr = Common_Data.Mconn;
         }
     }
 }

@@ -33,6 +33,13 @@ namespace TelveRa.Tests
             }
         }
 
+        // The connections held open on the server, once the pools' idle ones are closed.
+        public static string Connections()
+        {
+            MySqlConnection.ClearAllPools();
+            return Scalar("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE user = 'telvera'", Main + "Pooling=false;");
+        }
+
         public static void Reset(string server)
         {
             Exec("TRUNCATE c_user; TRUNCATE c_product; TRUNCATE c_stock; TRUNCATE c_mainlocation; TRUNCATE seni_inven_1_2; " +

@@ -1,4 +1,3 @@
-using MySqlConnector;
 using Xunit;
 
 namespace TelveRa.Tests
@@ -57,13 +56,10 @@ namespace TelveRa.Tests
             Assert.Contains("  0: A01-02 | 7 |", Screen);
 
             Db.Exec("UPDATE seni_inven_3 SET q3 = 4, user3 = 'lee' WHERE location = 'A01-01'");
-            const string connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE user = 'telvera'";
-            MySqlConnection.ClearAllPools();
-            string before = Db.Scalar(connections, Db.Main + "Pooling=false;");
+            string before = Db.Connections();
             Do("pick CV_Inven 1");
             Assert.Contains("toast: 작업이 완료된 품목입니다.", Screen);
-            MySqlConnection.ClearAllPools();
-            Assert.Equal(before, Db.Scalar(connections, Db.Main + "Pooling=false;"));
+            Assert.Equal(before, Db.Connections());
             Db.Exec("UPDATE seni_inven_3 SET q3 = NULL, user3 = NULL WHERE location = 'A01-01'");
 
             Do("back", "type E_List green", "tap 검색");

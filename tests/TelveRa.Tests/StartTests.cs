@@ -28,9 +28,11 @@ namespace TelveRa.Tests
             Assert.Contains("=== Android_Login ===", Screen);
             Assert.Contains("toast: 아이디 또는 비밀번호 오류입니다.", Screen);
 
+            string before = Db.Connections();
             Do("type Uid choi", "type Upw 2222", "tap 로그인");
             Assert.Contains("=== Android_Login ===", Screen);
             Assert.Contains("toast: 매장 정보 오류입니다. 관리자에게 문의하세요", Screen);
+            Assert.Equal(before, Db.Connections());
 
             Do("type Uid park", "type Upw 1111", "tap 로그인");
             Assert.Contains("=== MainPage ===", Screen);

@@ -154,6 +154,7 @@ namespace TelveRa
                             {
                                 DependencyService.Get<IMessage>(DependencyFetchTarget.GlobalInstance).ShortAlert("매장 정보 오류입니다. 관리자에게 문의하세요");
                                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "로그인 실패 - 매장 정보 오류", Common_Data.Uid, Common_Data.Udept);
+                                conn.Close();
                                 return;
                             }
                             if (Common_Data.SelectedWH_Name.Equals("본사_main"))

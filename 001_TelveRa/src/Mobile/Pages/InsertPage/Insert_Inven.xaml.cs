@@ -303,42 +303,51 @@ namespace TelveRa
 
             string l_str = string.Empty;
             Common_Data.Search_Barcode = Common_Data.Selected_Barcode;
-            if (!String.IsNullOrEmpty(Common_Data.Search_Barcode))
+            try
             {
-                if (Common_Data.Check_Barcode(Common_Data.Search_Barcode))
+                if (!String.IsNullOrEmpty(Common_Data.Search_Barcode))
                 {
-                    if (Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
+                    if (Common_Data.Check_Barcode(Common_Data.Search_Barcode))
                     {
-
-
-                        l_str = Common_Data.Inven_1_2_check(Common_Data.Selected_Barcode);
-                        if (!l_str.Equals("0"))
+                        if (Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3"))
                         {
-                            Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert(l_str));
-                            Common_Data.Selected_Barcode = "";
-                            await Navigation.PopAsync();
-                            return;
+
+
+                            l_str = Common_Data.Inven_1_2_check(Common_Data.Selected_Barcode);
+                            if (!l_str.Equals("0"))
+                            {
+                                Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert(l_str));
+                                Common_Data.Selected_Barcode = "";
+                                await Navigation.PopAsync();
+                                return;
+                            }
                         }
+
+                        Get_Data();
+
+                        Device.BeginInvokeOnMainThread(async () =>
+                        {
+                            await Task.Delay(50);
+                            E_Bulk.Focus();
+                        });
                     }
-
-                    Get_Data();
-
-                    Device.BeginInvokeOnMainThread(async () =>
+                    else
                     {
-                        await Task.Delay(50);
-                        E_Bulk.Focus();
-                    });
+                        Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("올바른 품목바코드가 아닙니다."));
+                        await Navigation.PopAsync();
+                    }
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("올바른 품목바코드가 아닙니다."));
+                    Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("바코드가 선택되지 않았습니다."));
                     await Navigation.PopAsync();
                 }
             }
-            else
+            catch (Exception ee)            // DB 접속 에러 발생한 경우 처리할 내용
             {
-                Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("바코드가 선택되지 않았습니다."));
-                await Navigation.PopAsync();
+                Console.WriteLine("err : " + ee.ToString());
+                bool l_Network = Common_Data.Network_Check();
+                Application.Current.MainPage = new NavigationPage(new ErrorPage(l_Network, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name, ee.ToString().Replace("'", " ")));
             }
 
         }
