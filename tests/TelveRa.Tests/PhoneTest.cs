@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TelveRa.Tests
 {
-    // The databases of 001_TelveRa/db/setup, emptied and given the same few rows before each test.
+    // The databases of db/setup, emptied and given the same few rows before each test.
     static class Db
     {
         public const string Main = "Server=localhost;Port=3306;Database=telvera;User ID=telvera;Password=telvera;";
