@@ -36,7 +36,7 @@ namespace TelveRa
                 B_OKThan.IsVisible = false;
             }           
 
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];            
+            Resources["DynamicColor"] = Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];            
             L_InsertTitle.Text = Common_Data.Selected_Num.ToString().Substring(0, 1) + "차 - " + Common_Data.Selected_Location + " 품목 입력";
             L_Loc.Text = Common_Data.Selected_Location.ToString();
 
@@ -92,7 +92,7 @@ namespace TelveRa
             bool IsNum = false;
             if (!String.IsNullOrEmpty(((Entry)sender).Text))
             {
-                if (!(Int32.TryParse(((Entry)sender).Text, out int onSchoolDay)))
+                if (!(Int32.TryParse(((Entry)sender).Text, out _)))
                 {
                     DependencyService.Get<IMessage>().ShortAlert("올바른 숫자를 입력해주세요.");
                     ((Entry)sender).Text = string.Empty;
@@ -221,7 +221,7 @@ namespace TelveRa
                         m_cmd.Parameters.AddWithValue("@quantity", L_Q.Text);
                         m_cmd.Parameters.AddWithValue("@user", Common_Data.Uid);
                         m_cmd.Parameters.AddWithValue("@warehouse", Common_Data.SelectedWH_Name);
-                        MySqlDataReader m_reader = m_cmd.ExecuteReader();                       
+                        m_cmd.ExecuteReader();
 
                         LogActivity.Log("INSERT", "seni_inven_", Common_Data.Selected_Num, Common_Data.Selected_Location, L_Prodcode.Text, L_Q.Text);
                         Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("완료했습니다."));

@@ -121,8 +121,7 @@ namespace TelveRa
 
       if (!string.IsNullOrEmpty(((Entry)sender).Text))
       {
-        Int32 i;
-        if (Int32.TryParse(((Entry)sender).Text, out i) == false)
+        if (Int32.TryParse(((Entry)sender).Text, out _) == false)
         {
           DependencyService.Get<IMessage>().ShortAlert("올바른 숫자를 입력해주세요.");
           ((Entry)sender).Text = string.Empty;
@@ -207,7 +206,6 @@ namespace TelveRa
     async void Update_Clicked(System.Object sender, System.EventArgs e)
     {
       ((Button)sender).IsEnabled = false;
-      var button = ((Button)sender).Text;
 
       activityIndicator.IsRunning = true;
 

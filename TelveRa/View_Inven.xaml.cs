@@ -38,7 +38,7 @@ namespace TelveRa
                 L_Title.Text = Common_Data.Selected_Num.ToString().Substring(0, 1) + " 차 재고 조사 위치 바코드 선택";
                 L_User.Text = Common_Data.Uid.ToString() + " 사용자 재고조사 리스트";
             }
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
+            Resources["DynamicColor"] = Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
         }
         private async void B_Scan_Clicked(object sender, EventArgs e)
         {

@@ -19,7 +19,7 @@ namespace TelveRa
         {
             InitializeComponent();
             L_Title.Text = Common_Data.Selected_Num.ToString().Substring(0, 1) + " 차 품목 확정 주소 리스트";
-            this.Resources["DynamicColor"] = (Color)Xamarin.Forms.Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
+            this.Resources["DynamicColor"] = Xamarin.Forms.Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
         }
         private async void B_Scan_Clicked(object sender, EventArgs e)
         {

@@ -23,8 +23,7 @@ namespace TelveRa
             bool chk_entry = false;
             if (!(string.IsNullOrEmpty((sender as Entry).Text)))
             {
-                int x = 0;
-                if (!(int.TryParse((sender as Entry).Text, out x)))
+                if (!(int.TryParse((sender as Entry).Text, out _)))
                 {
                     DependencyService.Get<IMessage>().ShortAlert("올바른 숫자를 입력해주세요.");
                     (sender as Entry).Text = string.Empty;

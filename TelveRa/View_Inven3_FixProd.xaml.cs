@@ -16,7 +16,7 @@ namespace TelveRa
         {
             InitializeComponent();
 
-            Resources["DynamicColor"] = (Color)Application.Current.Resources[$"ButColor{Common_Data.Selected_Num.ToString().Substring(0, 1)}"];
+            Resources["DynamicColor"] = Application.Current.Resources[$"ButColor{Common_Data.Selected_Num.ToString().Substring(0, 1)}"];
 
             L_Title.Text = $"{Common_Data.Selected_Num.ToString().Substring(0, 1)} 차 품목 확정";
             L_Loc.Text = l_loc;

@@ -29,7 +29,7 @@ namespace TelveRa
             InitializeComponent();
             L_Title.Text = Common_Data.Selected_Num.ToString().Substring(0, 1) + " 차 재고 조사 확정 선택";
             L_User.Text = Common_Data.Uid.ToString() + " 사용자 " + Common_Data.Selected_Num.ToString().Substring(0, 1) + "차 재고조사 확정 리스트";
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
+            Resources["DynamicColor"] = Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
         }
 
         private async void B_Scan_Clicked(object sender, EventArgs e)

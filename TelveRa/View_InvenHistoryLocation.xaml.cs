@@ -23,7 +23,7 @@ namespace TelveRa
             InitializeComponent();
             L_Title.Text = Common_Data.Selected_Num.ToString().Substring(0, 1) + " 차 재고 조사 확정 선택";
             L_User.Text = Common_Data.Uid.ToString() + " 사용자 " + Common_Data.Selected_Num.ToString().Substring(0, 1) + "차 재고조사 확정 리스트";
-            this.Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
+            this.Resources["DynamicColor"] = Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
 
             L_Loc.Text = Common_Data.Selected_Location;
 

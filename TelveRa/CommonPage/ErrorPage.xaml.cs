@@ -34,7 +34,7 @@ namespace TelveRa
             }
             else
             {
-                Newwork_False();
+                Network_False();
             }
         }
 
@@ -50,7 +50,7 @@ namespace TelveRa
         #endregion
 
         #region [Network Error]
-        public void Newwork_False()
+        public void Network_False()
         {
             L_ErrT.Text = "인터넷 연결을 찾을 수 없습니다.";
             L_ErrMsg.Text = $"네트워크 케이블, 모뎀, 라우터 또는 Wi-Fi를 확인하여 인터넷을 연결 하고 다시 시도해주세요.";
@@ -67,7 +67,7 @@ namespace TelveRa
             }
             else
             {
-                Newwork_False();
+                Network_False();
             }
         }
 

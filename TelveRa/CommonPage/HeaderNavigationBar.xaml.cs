@@ -86,12 +86,12 @@ namespace TelveRa
 
         async void Tapped_make4(object sender, EventArgs e)
         {
-            int ju = 0;
+            int incomplete_cnt = 0;
             activityIndicator.IsRunning = true;
             if(Common_Data.Check_Auth(Common_Data.Ugb,Common_Data.Common_Authority.Developer))
             {
-                ju = Common_Data.Check_1_2_Complete();  //2020-12-14 1~3차 미완료 주소 확인.
-                if (ju.Equals(0))
+                incomplete_cnt = Common_Data.Check_1_2_Complete();  //2020-12-14 1~3차 미완료 주소 확인.
+                if (incomplete_cnt.Equals(0))
                 {
                     if (await Application.Current.MainPage.DisplayAlert(Common_Data.GetAppName, "4차 작업 내용이 완전히 삭제 되고 다시 만들어 집니다.", "4차 만들기", "취소"))
                     {
@@ -145,7 +145,7 @@ namespace TelveRa
                 }
                 else
                 {
-                    Xamarin.Forms.DependencyService.Get<IMessage>().ShortAlert(ju+"개 미완료 주소가 있습니다.");
+                    Xamarin.Forms.DependencyService.Get<IMessage>().ShortAlert(incomplete_cnt+"개 미완료 주소가 있습니다.");
                 }
             }
             activityIndicator.IsRunning = false;
@@ -192,12 +192,12 @@ namespace TelveRa
             {
                 if (await Application.Current.MainPage.DisplayAlert(Common_Data.GetAppName, "서버를 변경합니다.", "정상서버", "TEST서버"))
                 {
-                    Common_Data.connStr = Common_Data.Mconn.ToString();
+                    Common_Data.connStr = Common_Data.Mconn;
                     I_UserImg.Source = Common_Data.getResourceImage("TelveRa.CommonImages.user_c.png");
                 }
                 else
                 {
-                    Common_Data.connStr = Common_Data.Tconn.ToString();
+                    Common_Data.connStr = Common_Data.Tconn;
                     I_UserImg.Source = Common_Data.getResourceImage("TelveRa.CommonImages.user_c_red.png");
                 }
                 Xamarin.Forms.DependencyService.Get<IMessage>().ShortAlert("서버를 변경했습니다. 다시 로그인 하세요.");

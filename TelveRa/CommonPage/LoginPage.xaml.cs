@@ -179,8 +179,8 @@ namespace TelveRa
             }
             catch (Exception ex)
             {
-                bool _nET = Common_Data.Network_Check();
-                await Navigation.PushAsync(new ErrorPage(_nET, MethodBase.GetCurrentMethod().DeclaringType.FullName, ex.ToString().Replace("'", " "), Common_Data.Uid));
+                bool network = Common_Data.Network_Check();
+                await Navigation.PushAsync(new ErrorPage(network, MethodBase.GetCurrentMethod().DeclaringType.FullName, ex.ToString().Replace("'", " "), Common_Data.Uid));
             }
             conn.Close();
         }
@@ -277,8 +277,8 @@ namespace TelveRa
                 {
                     Common_Data.RetryCnt = 0;
                     System.Console.WriteLine("err : " + ex.ToString());
-                    bool _nET = Common_Data.Network_Check();
-                    Application.Current.MainPage = new NavigationPage(new ErrorPage(_nET, (MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name), ex.ToString().Replace("'", " ")));
+                    bool network = Common_Data.Network_Check();
+                    Application.Current.MainPage = new NavigationPage(new ErrorPage(network, (MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name), ex.ToString().Replace("'", " ")));
                 }
                 else
                 {
@@ -299,8 +299,8 @@ namespace TelveRa
             int _ret = await Set_VersionSTR();
             if (_ret.Equals(0))
             {
-                bool _nET = Common_Data.Network_Check();
-                Application.Current.MainPage = new NavigationPage(new ErrorPage(_nET, MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name, "버전 확인에 실패 했습니다.", Common_Data.Uid));
+                bool network = Common_Data.Network_Check();
+                Application.Current.MainPage = new NavigationPage(new ErrorPage(network, MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name, "버전 확인에 실패 했습니다.", Common_Data.Uid));
             }
             activityIndicator.IsRunning = false;
         }

@@ -14,8 +14,7 @@ namespace TelveRa.CommonPage
         {
             InitializeComponent();
 
-            var ButColor = "ButColor3";
-            Resources["DynamicColor"] = (Color)App.Current.Resources[ButColor]; // 동적 버튼 바탕색에 배경색을 바인딩해줌
+            Resources["DynamicColor"] = App.Current.Resources["ButColor3"]; // 동적 버튼 바탕색에 배경색을 바인딩해줌
 
             L_Id.Text = Common_Data.Uid;
 

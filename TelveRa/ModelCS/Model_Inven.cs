@@ -26,7 +26,7 @@ namespace TelveRa.ModelCS
         public Model_Inven(string p_idx = null, string p_location = null, int p_q1 = 0, string p_prodname = null,
             string p_prodcode = null, int p_q2 = 0, int p_q3 = 0, string p_worker1 = null, string p_worker2 = null,
             string p_worker3 = null, string p_workdate3 = null, int p_serverq = 0, int p_q4 = 0, string p_worker4 = null,
-            string p_workdate4 = null, string p_barcode = null, string p_sepccode = null,
+            string p_workdate4 = null, string p_barcode = null, string p_speccode = null,
             string p_maincategory = null, string p_brand = null, string p_shape = null, string p_searchstr = null)
         {
             M_Idx = p_idx;
@@ -45,7 +45,7 @@ namespace TelveRa.ModelCS
             M_Worker4 = p_worker4;
             M_WorkDate4 = p_workdate4;
             M_Barcode = p_barcode;
-            M_Speccode = p_sepccode;
+            M_Speccode = p_speccode;
             M_Maincategory = p_maincategory;
             M_Brand = p_brand;
             M_Shape = p_shape;
