@@ -26,7 +26,7 @@ namespace TelveRa.Droid
 
         async Task SimulateStartup()
         {
-            await Task.Delay(100);
+            await Task.Delay(Common_Data.Delay_msec);
             StartActivity(new Intent(Application.Context, typeof(MainActivity)));
         }
     }
