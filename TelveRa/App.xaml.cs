@@ -38,8 +38,8 @@ namespace TelveRa
         }
         public void Restart()
         {
-            App.Current.Quit();
             AppInfo.ShowSettingsUI();
+            App.Current.Quit();
         }
     }
 }

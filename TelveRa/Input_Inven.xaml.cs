@@ -120,7 +120,7 @@ namespace TelveRa
             string l_sql = "SELECT location FROM seni_inven_3 WHERE location  = @location" +
                 " AND prodcode = (SELECT prodcode FROM c_product WHERE barcode = @barcode" +
                 ") AND warehouse = @warehouse ";
-            MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+            using MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
             conn.Open();
 
             MySqlCommand cmd = new MySqlCommand(l_sql, conn);
@@ -162,6 +162,7 @@ namespace TelveRa
                    + "LIMIT " + (PageIndex * 50).ToString() + ", 50";
             }
             MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+            int l_cnt = m_list.Count;
             try
             {
                 conn.Open();
@@ -199,6 +200,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + ex.ToString());
                     bool b_Network = Common_Data.Network_Check();
@@ -207,6 +209,7 @@ namespace TelveRa
                 else
                 {
                     conn.Close();
+                    while (m_list.Count > l_cnt) m_list.RemoveAt(m_list.Count - 1);
                     Common_Data.RetryCnt++;
                     Get_Data_Location();
                 }

@@ -210,6 +210,7 @@ namespace TelveRa
 
 
                     MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+                    bool l_Inserted = false;
 
                     try
                     {
@@ -222,6 +223,7 @@ namespace TelveRa
                         m_cmd.Parameters.AddWithValue("@user", Common_Data.Uid);
                         m_cmd.Parameters.AddWithValue("@warehouse", Common_Data.SelectedWH_Name);
                         m_cmd.ExecuteReader();
+                        l_Inserted = true;
 
                         LogActivity.Log("INSERT", "seni_inven_", Common_Data.Selected_Num, Common_Data.Selected_Location, L_Prodcode.Text, L_Q.Text);
                         Device.BeginInvokeOnMainThread(() => DependencyService.Get<IMessage>().ShortAlert("완료했습니다."));
@@ -251,8 +253,9 @@ namespace TelveRa
                     }
                     catch (Exception ee)
                     {
-                        if (Common_Data.RetryCnt > 10)
+                        if (Common_Data.RetryCnt > 10 || l_Inserted)
                         {
+                            conn.Close();
                             Common_Data.RetryCnt = 0;
                             Console.WriteLine("err : " + ee.ToString());
                             bool l_Network = Common_Data.Network_Check();

@@ -94,6 +94,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + err.ToString());
 
@@ -107,6 +108,7 @@ namespace TelveRa
                 else
                 {
                     conn.Close();
+                    in_list.Clear();
                     Common_Data.RetryCnt++;
                     Get_Data(l_str);
                 }               

@@ -89,6 +89,7 @@ namespace TelveRa
       {
         if (Common_Data.RetryCnt > 10)
         {
+          conn.Close();
           Common_Data.RetryCnt = 0;
           Console.WriteLine("err : " + ex.ToString());
           bool check = Common_Data.Network_Check();
@@ -223,6 +224,7 @@ namespace TelveRa
       if (ValidityCheck() && complete)
       {
         MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+        bool updated = false;
 
         try
         {
@@ -234,6 +236,7 @@ namespace TelveRa
           cmd.Parameters.AddWithValue("@idx", Index);
 
           cmd.ExecuteReader();
+          updated = true;
           LogActivity.Log("UPDATE", "seni_inven_", Common_Data.Selected_Num, L_Loc.Text, L_Prodcode.Text, L_Q.Text);
           Device.BeginInvokeOnMainThread(() =>
           {
@@ -246,7 +249,7 @@ namespace TelveRa
         }
         catch (Exception ex)
         {
-          if (Common_Data.RetryCnt > 10)
+          if (Common_Data.RetryCnt > 10 || updated)
           {
             Common_Data.RetryCnt = 0;
             Console.WriteLine("err : " + ex.ToString());

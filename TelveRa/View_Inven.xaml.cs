@@ -145,6 +145,7 @@ namespace TelveRa
             else
             {
                 MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+                int l_cnt = m_list.Count;
                 try
                 {
                     conn.Open();
@@ -183,6 +184,7 @@ namespace TelveRa
                 {
                     if (Common_Data.RetryCnt > 10)
                     {
+                        conn.Close();
                         Common_Data.RetryCnt = 0;
                         Console.WriteLine("err : " + ex.ToString());
                         bool l_net = Common_Data.Network_Check();
@@ -191,6 +193,7 @@ namespace TelveRa
                     else
                     {
                         conn.Close();
+                        while (m_list.Count > l_cnt) m_list.RemoveAt(m_list.Count - 1);
                         Common_Data.RetryCnt++;
                         Get_Data_User(l_sloc);
                     }

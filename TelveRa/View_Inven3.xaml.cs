@@ -128,6 +128,7 @@ namespace TelveRa
             }
 
             MySqlConnection l_myConn = new MySqlConnection(Common_Data.connStr);
+            int l_cnt = in_list.Count;
 
             try
             {
@@ -178,6 +179,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    l_myConn.Close();
                     Common_Data.RetryCnt = 0;
                     System.Console.WriteLine(@"err : " + error.ToString());
                     bool rt_bool = Common_Data.Network_Check();
@@ -186,6 +188,7 @@ namespace TelveRa
                 else
                 {
                     l_myConn.Close();
+                    while (in_list.Count > l_cnt) in_list.RemoveAt(in_list.Count - 1);
                     Common_Data.RetryCnt++;
                     Get_Data_User(l_str);
                 }
@@ -275,7 +278,7 @@ namespace TelveRa
                             B_CVL3.BackgroundColor = Color.DarkGray; l_str = "q2";
                             break;
                         case "3차":
-                            if (Common_Data.Selected_Num.ToString().Equals("3") || Common_Data.Selected_Num.ToString().Equals("31")) { B_CVL4.BackgroundColor = Color.DarkGray; l_str = "q3"; }
+                            if (Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3")) { B_CVL4.BackgroundColor = Color.DarkGray; l_str = "q3"; }
                             else { B_CVL2.BackgroundColor = Color.DarkGray; l_str = "q1"; }
                             break;
                         case "4차":

@@ -146,6 +146,7 @@ namespace TelveRa
                     break;
             }
             MySqlConnection l_Conn = new MySqlConnection(Common_Data.connStr);
+            int l_Count = in_list.Count;
             try
             {
                 l_Conn.Open();
@@ -195,6 +196,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    l_Conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + ex.ToString());
                     bool l_Check = Common_Data.Network_Check();
@@ -203,6 +205,7 @@ namespace TelveRa
                 else
                 {
                     l_Conn.Close();
+                    while (in_list.Count > l_Count) in_list.RemoveAt(in_list.Count - 1);
                     Common_Data.RetryCnt++;
                     Get_Data_User(l_str);
                 }

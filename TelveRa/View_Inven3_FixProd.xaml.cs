@@ -126,8 +126,10 @@ namespace TelveRa
             }
             catch (Exception err)
             {
+                conn2.Close();
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
 
                     Console.WriteLine("err : " + err.ToString());
@@ -199,6 +201,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
 
                     Console.WriteLine("err : " + err.ToString());

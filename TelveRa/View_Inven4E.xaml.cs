@@ -75,6 +75,7 @@ namespace TelveRa {
 			"LIMIT " + ( PageIndex * 50 ).ToString() + ", 50 ";
 
 			MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+			int l_cnt = in_list.Count;
 
 			try {
 				conn.Open();
@@ -134,6 +135,7 @@ namespace TelveRa {
 
 			} catch ( Exception err ) {
 				if ( Common_Data.RetryCnt > 10 ) {
+					conn.Close();
 					Common_Data.RetryCnt = 0;
 					Console.WriteLine( "err : " + err.ToString() );
 
@@ -146,6 +148,7 @@ namespace TelveRa {
 
 				} else {
 					conn.Close();
+					while ( in_list.Count > l_cnt ) in_list.RemoveAt( in_list.Count - 1 );
 					Common_Data.RetryCnt++;
 					Get_Data_User( l_str );
 				}

@@ -165,8 +165,9 @@ namespace TelveRa
                 else
                 {
                     connection.Close();
+                    m_list.Clear();
                     Common_Data.RetryCnt = Common_Data.RetryCnt + 1;
-                    Get_LocationData();
+                    Get_LocationData(l_sloc);
                 }
             }
         }
@@ -192,6 +193,7 @@ namespace TelveRa
             if (await Application.Current.MainPage.DisplayAlert(L_Title.Text, "부여된 " + L_cntloc.Text + "개의 주소를 모두 완료 합니다.", "확인", "취소"))
             {
                 MySqlConnection conn = new MySqlConnection(Common_Data.connStr);
+                bool l_Inserted = false;
                 try
                 {
                     conn.Open();
@@ -224,6 +226,7 @@ namespace TelveRa
                         cmd.Parameters.AddWithValue("@uid", Common_Data.Uid);
                         cmd.Parameters.AddWithValue("@warehouse", Common_Data.SelectedWH_Name);
                         cmd.ExecuteReader();
+                        l_Inserted = true;
                         LogActivity.Log("INSERT", "seni_inven_3", Common_Data.Selected_Num, "B_InvenCompleate_Clicked", "ALL", "ALL");
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -242,7 +245,7 @@ namespace TelveRa
                 catch (Exception ex)
                 {
                     //Code to handle the exception
-                    if (Common_Data.RetryCnt > 10)
+                    if (Common_Data.RetryCnt > 10 || l_Inserted)
                     {
                         Common_Data.RetryCnt = 0;
                         Console.WriteLine("err : " + ex);

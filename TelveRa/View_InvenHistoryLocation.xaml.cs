@@ -81,6 +81,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + do_ex.ToString());
                     bool err_network = Common_Data.Network_Check();
@@ -91,6 +92,7 @@ namespace TelveRa
                 else
                 {
                     conn.Close();
+                    m_list.Clear();
                     Common_Data.RetryCnt++;
                     Get_InvenLocation();
                 }
