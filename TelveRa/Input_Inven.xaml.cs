@@ -86,7 +86,8 @@ namespace TelveRa
             if (Common_Data.Check_Barcode(E_Barcode.Text))
             {
                 Common_Data.Selected_Barcode = E_Barcode.Text;
-                await Navigation.PushAsync(new Insert_Inven());
+                if (!Common_Data.Selected_Num.ToString().Substring(0, 1).Equals("3") || Check_3(Common_Data.Selected_Location, Common_Data.Selected_Barcode))
+                    await Navigation.PushAsync(new Insert_Inven());
 
             }
             else
@@ -257,8 +258,8 @@ namespace TelveRa
             {
                 activityIndicator.IsRunning = true;
                 await Task.Delay(Common_Data.Delay_msec);
-                Clear_Sorting();
             }
+            Clear_Sorting();
             switch (b_name)
             {
                 case "위치":
@@ -361,6 +362,7 @@ namespace TelveRa
             Ref_View.IsRefreshing = true;
             m_list.Clear();
             Clear_Sorting();
+            l_sortstr = "ORDER BY wdate DESC ";
             PageIndex = 0;
             Get_Data_Location();
             

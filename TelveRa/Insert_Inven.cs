@@ -73,6 +73,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + e.ToString());
                     bool l_Network = Common_Data.Network_Check();
@@ -266,6 +267,7 @@ namespace TelveRa
                             conn.Close();
                             Common_Data.RetryCnt++;
                             Insert_Clicked(sender, e);
+                            return;
                         }
                     }
                 }

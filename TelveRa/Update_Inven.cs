@@ -251,6 +251,7 @@ namespace TelveRa
         {
           if (Common_Data.RetryCnt > 10 || updated)
           {
+            conn.Close();
             Common_Data.RetryCnt = 0;
             Console.WriteLine("err : " + ex.ToString());
             bool check = Common_Data.Network_Check();
@@ -263,6 +264,7 @@ namespace TelveRa
             conn.Close();
             Common_Data.RetryCnt += 1;
             Update_Clicked(sender, e);
+            return;
           }
         }
 

@@ -114,6 +114,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
 
                     Console.WriteLine("err : " + ex.ToString());
@@ -350,6 +351,7 @@ namespace TelveRa
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + ex.ToString());
                     // 오류 시 네트워크 상태 판단

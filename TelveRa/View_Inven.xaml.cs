@@ -110,12 +110,14 @@ namespace TelveRa
                     E_Location.Focus();
                 }
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception ex)            // DB 접속 에러 발생한 경우 처리할 내용
             {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + ex.ToString());
                     bool l_net = Common_Data.Network_Check();
@@ -126,6 +128,7 @@ namespace TelveRa
                     conn.Close();
                     Common_Data.RetryCnt++;
                     B_Check_Clicked(sender, e);
+                    return;
                 }
             }
 
@@ -250,8 +253,8 @@ namespace TelveRa
             {
                 activityIndicator.IsRunning = true;
                 await Task.Delay(Common_Data.Delay_msec);
-                Clear_Sorting();
             }
+            Clear_Sorting();
 
             switch (b_name)
             {
@@ -303,6 +306,7 @@ namespace TelveRa
             // 리스트 클린
             m_list.Clear();
             Clear_Sorting();
+            l_sortstr = "ORDER BY wdate DESC ";
 
             PageIndex = 0;
             Get_Data_User();

@@ -23,6 +23,7 @@ namespace TelveRa
         public int PageIndex = -1;
         public int l_RIT = 5;
         public string l_sortstr = string.Empty;
+        string l_basesort;
 
         public View_Inven3(string l_loc = "")
         {
@@ -53,6 +54,7 @@ namespace TelveRa
                 default:
                     break;
             }
+            l_basesort = l_sortstr;
 
             this.Resources["DynamicColor"] = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["ButColor" + Common_Data.Selected_Num.ToString().Substring(0, 1)];
         }
@@ -166,7 +168,7 @@ namespace TelveRa
                 }
                 else
                 {
-                    if (PageIndex > 1)
+                    if (PageIndex > 0)
                         l_RIT = -1;
                 }
 
@@ -206,8 +208,8 @@ namespace TelveRa
                 l_model = e.CurrentSelection[0] as Model_Inven;
                 l_loc = l_model.M_Location.ToString();
                 l_barcode = l_model.M_Barcode.ToString();
+                await Navigation.PushAsync(new View_Inven3_FixProd(l_loc, l_barcode));
             }
-            await Navigation.PushAsync(new View_Inven3_FixProd(l_loc, l_barcode));
         }
 
         private async void CV_Inven_RemainingItemsThresholdReached(object sender, EventArgs e)
@@ -249,8 +251,8 @@ namespace TelveRa
             {
                 activityIndicator.IsRunning = true;
                 await Task.Delay(Common_Data.Delay_msec);
-                Clear_Sorting();
             }
+            Clear_Sorting();
 
             switch (b_name)
             {
@@ -352,6 +354,7 @@ namespace TelveRa
 
             in_list.Clear();
             Clear_Sorting();
+            l_sortstr = l_basesort;
             PageIndex = 0;
 
             Get_Data_User(E_List.Text);

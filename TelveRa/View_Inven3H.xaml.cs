@@ -171,7 +171,7 @@ namespace TelveRa
                 }
                 else
                 {
-                    if (PageIndex > 1)
+                    if (PageIndex > 0)
                         l_RIT = -1;
                 }
                 CV_Inven.ItemsSource = in_list;

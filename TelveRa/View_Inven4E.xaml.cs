@@ -125,7 +125,7 @@ namespace TelveRa {
 							null, null, null ) );
 						l_RIT = 5;
 					}
-				} else if ( PageIndex > 1 ) {
+				} else if ( PageIndex > 0 ) {
 					l_RIT = -1;
 				}
 				
@@ -199,8 +199,8 @@ namespace TelveRa {
 			if ( !activityIndicator.IsRunning ) {
 				activityIndicator.IsRunning = true;
 				await Task.Delay( Common_Data.Delay_msec );
-				Clear_Sorting();
 			}
+			Clear_Sorting();
 
 			switch ( b_name ) {
 				case "전산수량":
@@ -248,6 +248,7 @@ namespace TelveRa {
 			Ref_View.IsRefreshing = true;
 			in_list.Clear();
 			Clear_Sorting();
+			l_sortstr = "ORDER BY wdate DESC ";
 			PageIndex = 0;
 			Get_Data_User( E_List.Text );
 			Ref_View.IsRefreshing = false;

@@ -81,6 +81,7 @@ namespace TelveRa
                         DependencyService.Get<IMessage>().ShortAlert("잘못된 위치바코드입니다.");
                         E_Location.Focus();
                     }
+                    Common_Data.RetryCnt = 0;
                     connection.Close();
                 }
                 catch (Exception ex)
@@ -88,6 +89,7 @@ namespace TelveRa
                     //Code to handle the exception
                     if (Common_Data.RetryCnt > 10)
                     {
+                        connection.Close();
                         Common_Data.RetryCnt = 0;
                         Console.WriteLine("err : " + ex);
                         bool b = Common_Data.Network_Check();
@@ -98,6 +100,7 @@ namespace TelveRa
                         connection.Close();
                         Common_Data.RetryCnt = Common_Data.RetryCnt + 1;
                         B_Check_Clicked(sender, e);
+                        return;
                     }
                 }
             }
@@ -157,6 +160,7 @@ namespace TelveRa
                 //Code to handle the exception
                 if (Common_Data.RetryCnt > 10)
                 {
+                    connection.Close();
                     Common_Data.RetryCnt = 0;
                     Console.WriteLine("err : " + ex);
                     bool b = Common_Data.Network_Check();
@@ -247,6 +251,7 @@ namespace TelveRa
                     //Code to handle the exception
                     if (Common_Data.RetryCnt > 10 || l_Inserted)
                     {
+                        conn.Close();
                         Common_Data.RetryCnt = 0;
                         Console.WriteLine("err : " + ex);
                         bool b = Common_Data.Network_Check();
@@ -257,6 +262,7 @@ namespace TelveRa
                         conn.Close();
                         Common_Data.RetryCnt = Common_Data.RetryCnt + 1;
                         B_InvenCompleate_Clicked(sender, e);
+                        return;
                     }
                 }
             }
@@ -282,8 +288,8 @@ namespace TelveRa
             {
                 activityIndicator.IsRunning = true; ;
                 await Task.Delay(Common_Data.Delay_msec);
-                Clear_Sorting();
             }
+            Clear_Sorting();
 
             if (b_name.Equals("위치"))
             {

@@ -114,8 +114,8 @@ namespace TelveRa
             {
                 activityIndicator.IsRunning = true;
                 await Task.Delay(Common_Data.Delay_msec);
-                Clear_Sorting();
             }
+            Clear_Sorting();
 
             if (b_name.Equals("위치"))
             {

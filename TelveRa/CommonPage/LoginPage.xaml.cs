@@ -275,6 +275,7 @@ namespace TelveRa
             catch (Exception ex) {
                 if (Common_Data.RetryCnt > 10)
                 {
+                    conn.Close();
                     Common_Data.RetryCnt = 0;
                     System.Console.WriteLine("err : " + ex.ToString());
                     bool network = Common_Data.Network_Check();
@@ -338,7 +339,9 @@ namespace TelveRa
             uint duration = 2500;
             await Task.WhenAll(
                                 I_logo.ScaleTo(5, duration),
-                                I_logo.RotateTo(3600 * 5, duration),
+                                I_logo.RotateTo(3600 * 5, duration)
+                                );
+            await Task.WhenAll(
                                 I_logo.ScaleTo(1, duration),
                                 I_logo.RotateTo(3600 * 2.5, duration)
                                 );

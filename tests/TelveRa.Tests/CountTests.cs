@@ -34,12 +34,12 @@ namespace TelveRa.Tests
             Do("tap 수량");
             Assert.Contains("  0: A01-01 | 10 |", Screen);
             Do("refresh CV_Inven", "more CV_Inven");
-            Assert.Contains("  1: A01-02 | 4 |", Screen);
+            Assert.Contains("  0: A01-02 | 4 | Red Plate | 8800000000028\n  1: A01-01 | 10 | Blue Mug | 8800000000011\n", Screen);
 
             Db.Exec("INSERT INTO seni_inven_1_2 (num_gb, location, prodcode, quantity, user, warehouse) " +
                     "SELECT 1, 'A01-02', 'P003', seq, 'kim', '본사_main' FROM seq_1_to_50 UNION ALL SELECT 1, 'B02-01', 'P003', 99, 'kim', '본사_main'");
             Do("type E_Location a01", "tap 검색", "more CV_Inven");
-            Assert.Contains("  51: A01-02 | 1 | Green Cup", Screen);
+            Assert.Contains("  50: A01-02 | 4 | Red Plate | 8800000000028\n  51: A01-01 | 10 | Blue Mug", Screen);
             Assert.DoesNotContain("  52: ", Screen);
             Assert.DoesNotContain("B02-01", Screen);
 

@@ -89,6 +89,9 @@ namespace TelveRa.Tests
             Do("type E_Bulk 6", "tap 완료");
             Assert.Contains("  0: A01-01 | 6 | Green Cup | 8800000000035 | kim\n", Screen);
             Assert.Equal("0 0 6 kim", Db.Scalar("SELECT CONCAT_WS(' ', q1, q2, q3, user3) FROM seni_inven_3 WHERE location = 'A01-01' AND prodcode = 'P003'"));
+            Do("type E_Barcode 8800000000035", "tap 검색");
+            Assert.Contains("=== Input_Inven ===", Screen);
+            Assert.Contains("toast: A01-01 - 8800000000035는 리스트에 있습니다.", Screen);
 
             Db.Exec("UPDATE c_mainlocation SET complete2 = 0 WHERE location = 'A01-02'");
             Do("back", "type E_Location A01-02", "tap 검색", "type E_Barcode 8800000000011", "tap 검색");
