@@ -195,6 +195,7 @@ namespace TelveRa
 
                 CV_Inven.ItemsSource = m_list;
                 CV_Inven.RemainingItemsThreshold = Rt;
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception ex)

@@ -67,6 +67,7 @@ namespace TelveRa
                         L_Barcode.Text = Common_Data.Selected_Barcode;
                     }
                 }
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception e)
@@ -250,6 +251,7 @@ namespace TelveRa
                             await Navigation.PushAsync(new CommonPage.ScanPage());
                         }                        
 
+                        Common_Data.RetryCnt = 0;
                         conn.Close();
                     }
                     catch (Exception ee)

@@ -88,6 +88,7 @@ namespace TelveRa
                         L_Sum4.Text = reader["sumq4"].ToString();
                     }
                 }
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception err)

@@ -83,6 +83,7 @@ namespace TelveRa
           }
         }
 
+        Common_Data.RetryCnt = 0;
         conn.Close();
       }
       catch (Exception ex)
@@ -245,6 +246,7 @@ namespace TelveRa
 
           await Navigation.PopAsync();
 
+          Common_Data.RetryCnt = 0;
           conn.Close();
         }
         catch (Exception ex)

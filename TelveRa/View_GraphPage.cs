@@ -64,6 +64,7 @@ namespace TelveRa
                             L_T1.Text = "0";
                             L_T2.Text = "0";
                             L_T3.Text = "불러올 Data가 없습니다.";
+                            Common_Data.RetryCnt = 0;
                             conn.Close();
                             return;
                         }
@@ -107,6 +108,7 @@ namespace TelveRa
 
                 }
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();
 
             }
@@ -345,6 +347,7 @@ namespace TelveRa
                 LogActivity.Log("Check", "seni_loglist", 0, "", "", "NULL");
 
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception ex)

@@ -175,6 +175,7 @@ namespace TelveRa
                 CV_Inven.ItemsSource = in_list;
                 CV_Inven.RemainingItemsThreshold = l_RIT;
 
+                Common_Data.RetryCnt = 0;
                 l_myConn.Close();
             }
             catch (Exception error)
@@ -392,6 +393,7 @@ namespace TelveRa
             {
                 in_list.Clear();
                 Clear_Sorting();
+                l_sortstr = l_basesort;
                 PageIndex = 0;
                 Get_Data_User(E_List.Text);
 

@@ -189,6 +189,7 @@ namespace TelveRa
                         L_RT2c.Text = l_Reader["rcnt"].ToString();
                     }
                 }
+                Common_Data.RetryCnt = 0;
                 l_Reader.Close();
                 l_Conn.Close();
             }

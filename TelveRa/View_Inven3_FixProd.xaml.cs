@@ -63,6 +63,7 @@ namespace TelveRa
                                 {
                                     DependencyService.Get<IMessage>().ShortAlert("작업이 완료된 품목입니다.");
                                     B_OK.IsVisible = false;
+                                    Common_Data.RetryCnt = 0;
                                     conn.Close();
                                     return;
                                 }
@@ -122,6 +123,7 @@ namespace TelveRa
                     DependencyService.Get<IMessage>().ShortAlert("데이터가 없습니다.");
                 }
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();    // 공간 닫기   
             }
             catch (Exception err)
@@ -194,6 +196,7 @@ namespace TelveRa
                     LogActivity.Log("UPDATE", "seni_inven_4", Common_Data.Selected_Num, L_Loc.Text, L_Prodcode.Text, set_str);
                 }
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();
 
             }

@@ -131,6 +131,7 @@ namespace TelveRa {
 				
 				CV_Inven.ItemsSource = in_list;
 				CV_Inven.RemainingItemsThreshold = l_RIT;
+				Common_Data.RetryCnt = 0;
 				conn.Close();
 
 			} catch ( Exception err ) {

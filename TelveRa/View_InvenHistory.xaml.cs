@@ -153,6 +153,7 @@ namespace TelveRa
                 L_AllCnt.Text = all_cnt.ToString();
                 L_AllQ.Text = all_q.ToString();
                 L_cntloc.Text = all_row.ToString();
+                Common_Data.RetryCnt = 0;
                 connection.Close();
             }
             catch (Exception ex)
@@ -244,6 +245,7 @@ namespace TelveRa
                         });
                     }
                     await Navigation.PopAsync();
+                    Common_Data.RetryCnt = 0;
                     conn.Close();
                 }
                 catch (Exception ex)

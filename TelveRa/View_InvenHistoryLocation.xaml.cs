@@ -75,6 +75,7 @@ namespace TelveRa
 
                 Common_Data.Search_Location = string.Empty;
 
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception do_ex)

@@ -270,6 +270,7 @@ namespace TelveRa
                                                     ));
                     }
                 }
+                Common_Data.RetryCnt = 0;
                 conn.Close();
             }
             catch (Exception ex) {

@@ -62,7 +62,9 @@ namespace TelveRa.Tests
             Assert.Equal(before, Db.Connections());
             Db.Exec("UPDATE seni_inven_3 SET q3 = NULL, user3 = NULL WHERE location = 'A01-01'");
 
-            Do("back", "type E_List green", "tap 검색");
+            Do("back");
+            Assert.Contains("  2: A01-02 | 7 |", Screen);
+            Do("type E_List green", "tap 검색");
             Assert.DoesNotContain("Red Plate", Screen);
 
             Do("pick CV_Inven 0");
